@@ -1,0 +1,112 @@
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using TMPro;
+using System;
+using Melvidex.OnlineDB;
+using Melvidex.OnlineDB.Requests;
+using Melvidex.CCC;
+using Melvidex.LocalDB;
+using System.Threading.Tasks;
+using System.Security;
+using Sirenix.Utilities;
+
+public static class LoginManager
+{
+    public static string Username { get; private set; }
+
+    public static bool TryGetLastUserdata(out UnhashedLoginData data)
+    {
+        try 
+        {
+            data = JsonFileManager.LoadEncrypted<UnhashedLoginData>("encryptedUserdata", JsonFileManager.EncryptionType.Aes);
+            return true;
+        }
+        catch (Exception)
+        {
+            data = null;
+            return false;
+        }
+    }
+    public static void SaveLastUserData(string username, string password)
+    {
+        SaveLastUserData(new UnhashedLoginData(username, password));
+    }
+    public static void SaveLastUserData(UnhashedLoginData data)
+    {
+        JsonFileManager.SaveEncrypted(data, "encryptedUserdata", JsonFileManager.EncryptionType.Aes);
+    }
+    public static bool CheckPasswordLocally(string password)
+    {
+        return TryLoginLocally(Username, password);
+    }
+    public static void ChangePasswordLocally(string username, string newPassword, bool changeLastUser)
+    {
+        var user = LocalDatabaseManager.instance.GetUser(username);
+        user.Password = newPassword;
+        LocalDatabaseManager.instance.UpdateUser(user);
+        if(changeLastUser) SaveLastUserData(username, newPassword);
+    }
+
+    public static async Task<bool> TryLoginUser(string username, string password)
+    {
+        return await TryLogin(username, password, OnSuccess);
+    }
+    public static async Task<bool> TryLoginAdmin(string username, string password)
+    {
+        return await TryLogin(username, password, OnAdminSuccess);
+    }
+    public static async Task<bool> TryLogin(string username, string password, System.Action<string, string> onSuccess)
+    {
+        switch (await OnlineDatabaseManager.instance.Login(username, password))
+        {
+            case ResponseType.Success:
+                onSuccess(username, password);
+                return true;
+            case ResponseType.NAK:
+                return false;
+            case ResponseType.Offline:
+                var logged = TryLoginLocally(username, password);
+                if (logged) onSuccess(username, password);
+                return logged;
+            case ResponseType.Error:
+                var logged2 = TryLoginLocally(username, password);
+                if (logged2) onSuccess(username, password);
+                return logged2;
+            default:
+                return false;
+        }
+    }
+    private static bool TryLoginLocally(string username, string password)
+    {
+        var user = LocalDatabaseManager.instance.GetUser(username);
+        if (user?.Password == password) return true;
+        else return false;
+    }
+    private static void OnSuccess(string username, string password)
+    {
+        Username = username;
+        SaveLastUserData(username, password);
+        LocalDatabaseManager.instance.Login(username, password);
+        CCCStatusBar.SetUserName(username);
+        GeneralSettings.Instance.Init();
+        LanguageManager.instance.UpdateLanguage();
+    }
+    private static void OnAdminSuccess(string username, string password)
+    {
+        Username = username;
+        CCCStatusBar.SetUserName(username);
+        LocalDatabaseManager.instance.Login(username, password);
+    }
+
+    [Serializable]
+    public class UnhashedLoginData
+    {
+        public string username;
+        public string password;
+        public UnhashedLoginData(string username, string password)
+        {
+            this.username = username; this.password = password;
+        }
+    }
+}

@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using SqliteForUnity3D;
+using UnityEngine;
+
+// UserName : ToUpper()
+
+namespace Melvidex.LocalDB {
+    public class LocalDatabaseManager : MonoBehaviour {
+        public ISQLiteConnection UserDatabaseConnection { get; private set; }
+
+        public void Init() {
+            instance = this;
+            SqliteForUnity3D.ConnectionFactory connectionFactory = new SqliteForUnity3D.ConnectionFactory();
+            UserDatabaseConnection = connectionFactory.Create(Application.persistentDataPath + "/UserDatabase");
+            UserDatabaseConnection.Key("<database-key>");
+
+            UserDatabaseConnection.CreateTable<User>();
+            UserDatabaseConnection.CreateTable<TrainingsData>();
+            UserDatabaseConnection.CreateTable<RotationData>();
+            UserDatabaseConnection.CreateTable<ResettableRotationData>();
+            UserDatabaseConnection.CreateTable<Force.ForceSaveData>();
+        }
+
+        public void DeleteAllUserData() {
+            UserDatabaseConnection.Execute($"DELETE FROM TrainingsData WHERE UserID={currentUser.Id}");
+            UserDatabaseConnection.Execute($"DELETE FROM RotationData WHERE UserID={currentUser.Id}");
+            UserDatabaseConnection.Execute($"DELETE FROM ResettableRotationData WHERE UserID={currentUser.Id}");
+        }
+
+        public void InsertUser(String username, String password) {
+            username = username.ToUpper();
+            UserDatabaseConnection.TryInsert(new User { Name = username, Password = password });
+        }
+
+        public void Login(String username, String password) {
+            username = username.ToUpper();
+            UserDatabaseConnection.TryInsert(new User { Name = username, Password = password });
+            currentUser = UserDatabaseConnection.Table<User>().Where(x => (x.Name == username)).First();
+            currentUser.Password = password;
+            UserDatabaseConnection.Update(currentUser);
+        }
+
+        public User GetUser(string username) {
+            if (username == null || username == "") {
+                return null;
+            }
+            username = username.ToUpper();
+            String query = "select * from User WHERE Name=?";
+            List<User> users = UserDatabaseConnection.Query<User>(query, username);
+            if (users.Count > 0) {
+                return users[0];
+            }
+            return null;
+        }
+        public void UpdateUser(User user) {
+            UserDatabaseConnection.Update(user);
+        }
+
+        public List<User> GetUsers() {
+            String query = "select * from User";
+            List<User> result = UserDatabaseConnection.Query<User>(query);
+            return result;
+        }
+
+        #region Trainingsdata
+        public void InsertTrainingsData(TrainingsData trainingsData) {
+            UserDatabaseConnection.Insert(trainingsData);
+        }
+        public void InsertTrainingsData(TrainingsData trainingsData, out int id) {
+            UserDatabaseConnection.Insert(trainingsData);
+            id = GetLastInsertedRowID();
+        }
+        public void ClearTrainingsData() {
+            UserDatabaseConnection.Execute($"DELETE FROM TrainingsData WHERE UserID={currentUser.Id}");
+        }
+        public List<TrainingsData> GetTrainingsData() {
+            String query = $"SELECT * from TrainingsData WHERE UserID={currentUser.Id}";
+            List<TrainingsData> result = UserDatabaseConnection.Query<TrainingsData>(query);
+            return result;
+        }
+        #endregion
+        #region Rotationdata
+        public void InsertRotationData(RotationData rotationData) {
+            UserDatabaseConnection.Insert(rotationData);
+        }
+        public void InsertRotationData(RotationData rotationData, out int id) {
+            UserDatabaseConnection.Insert(rotationData);
+            id = GetLastInsertedRowID();
+        }
+        public void DropRotationData(int resetRotationID) {
+            UserDatabaseConnection.Execute($"DELETE FROM RotationData WHERE Id={resetRotationID}");
+        }
+        public List<RotationData> GetRotationData() {
+            String query = $"SELECT * from RotationData WHERE UserID={currentUser.Id}";
+            List<RotationData> result = UserDatabaseConnection.Query<RotationData>(query);
+            return result;
+        }
+        public void InsertResettableRotationData(ResettableRotationData rotationData) {
+            UserDatabaseConnection.Insert(rotationData);
+        }
+
+        public void InsertAllResettableRotationData(System.Collections.Generic.IEnumerable<ResettableRotationData> rotationData) {
+            UserDatabaseConnection.InsertAll(rotationData);
+        }
+        public System.Threading.Tasks.Task<bool> InsertAllResettableRotationDataAsync(System.Collections.Generic.IEnumerable<ResettableRotationData> data) {
+            System.Threading.Tasks.TaskCompletionSource<bool> task = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            System.Threading.Tasks.Task.Factory.StartNew(async () => {
+                UserDatabaseConnection.InsertAll(data);
+                task.SetResult(true);
+            });
+            return task.Task;
+        }
+
+        public void InsertResettableRotationData(ResettableRotationData rotationData, out int id) {
+            UserDatabaseConnection.Insert(rotationData);
+            id = GetLastInsertedRowID();
+        }
+        public List<ResettableRotationData> GetResettableRotationData() {
+            String query = $"SELECT * from ResettableRotationData WHERE UserID={currentUser.Id}";
+            List<ResettableRotationData> result = UserDatabaseConnection.Query<ResettableRotationData>(query);
+            return result;
+        }
+        #endregion
+        #region Force
+
+        public void InsertForceData(Force.ForceSaveData data) {
+            UserDatabaseConnection.Insert(data);
+        }
+        public void InsertAllForceData(System.Collections.Generic.IEnumerable<Force.ForceSaveData> data) {
+            UserDatabaseConnection.InsertAll(data);
+        }
+        public System.Threading.Tasks.Task<bool> InsertAllForceDataAsync(System.Collections.Generic.IEnumerable<Force.ForceSaveData> data) {
+            System.Threading.Tasks.TaskCompletionSource<bool> task = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            System.Threading.Tasks.Task.Factory.StartNew(async () => {
+                UserDatabaseConnection.InsertAll(data);
+                task.SetResult(true);
+            });
+            return task.Task;
+        }
+        public List<Force.ForceSaveData> GetForceData() {
+            String query = $"SELECT * from ForceSaveData WHERE UserID={currentUser.Id}";
+            List<Force.ForceSaveData> result = UserDatabaseConnection.Query<Force.ForceSaveData>(query);
+            return result;
+        }
+        #endregion
+
+        private int GetLastInsertedRowID() {
+            return UserDatabaseConnection.ExecuteScalar<int>("select last_insert_rowid()");
+        }
+        public void Close() {
+            if (UserDatabaseConnection != null) {
+                UserDatabaseConnection.Close();
+            }
+        }
+
+        private void OnDestroy() {
+            Close();
+        }
+        public User currentUser;
+        public static LocalDatabaseManager instance;
+        private void Awake() {
+            Init();
+        }
+    }
+}
