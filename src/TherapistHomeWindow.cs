@@ -22,6 +22,7 @@ public class TherapistHomeWindow : CCCWindow
     public List<string> patients;
     public TherapistPatientDashboard dashboard;
     private string currentPatient;
+    private List<PatientNameDataPair> patientData;
 
     public Button addPatientButton;
     public Button importUsersButton;
@@ -49,6 +50,8 @@ public class TherapistHomeWindow : CCCWindow
 
     private void Save()
     {
+        if (currentPatient != null) GetPatientData(currentPatient).data.notes = dashboard.notes.text;
+        JsonFileManager.SaveEncrypted(patientData, fileName, JsonFileManager.EncryptionType.Aes);
     }
 
     protected override void OnInit()
@@ -123,7 +126,16 @@ public class TherapistHomeWindow : CCCWindow
 
     private void DisplayPatient(string name)
     {
+        Save();
         currentPatient = name;
+        dashboard.DisplayPatient(GetPatientData(name));
+    }
+
+    private PatientNameDataPair GetPatientData(string name)
+    {
+        var pair = patientData.Find(p => p.name == name);
+        if (pair == null) patientData.Add(pair = new PatientNameDataPair { name = name });
+        return pair;
     }
 
     public async void AddPatient(string username, string password)
@@ -151,5 +163,13 @@ public class TherapistHomeWindow : CCCWindow
 
     private void Load()
     {
+        try
+        {
+            patientData = JsonFileManager.LoadEncrypted<List<PatientNameDataPair>>(fileName, JsonFileManager.EncryptionType.Aes);
+        }
+        catch (Exception)
+        {
+            patientData = new List<PatientNameDataPair>();
+        }
     }
 }

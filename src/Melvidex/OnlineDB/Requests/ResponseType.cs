@@ -1,0 +1,4 @@
+namespace Melvidex.OnlineDB.Requests
+{
+    public enum ResponseType { Success, NAK, Offline, Error }
+}
