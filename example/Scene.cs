@@ -105,6 +105,7 @@ public class Scene
             case "reset": Glove.Any.Reset(); break;
         }
         foreach (var o in objects) o.SendMessage("Update");
+        Object.EndFrame();
         context.Run();
     }
 

@@ -43,7 +43,7 @@ public static class LoginManager
     public static void ChangePasswordLocally(string username, string newPassword, bool changeLastUser)
     {
         var user = LocalDatabaseManager.instance.GetUser(username);
-        user.Password = newPassword;
+        user.Password = LocalDatabaseManager.HashPassword(newPassword);
         LocalDatabaseManager.instance.UpdateUser(user);
         if(changeLastUser) SaveLastUserData(username, newPassword);
     }
@@ -80,7 +80,7 @@ public static class LoginManager
     private static bool TryLoginLocally(string username, string password)
     {
         var user = LocalDatabaseManager.instance.GetUser(username);
-        if (user?.Password == password) return true;
+        if (LocalDatabaseManager.CheckPassword(user, password)) return true;
         else return false;
     }
     private static void OnSuccess(string username, string password)

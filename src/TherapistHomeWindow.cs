@@ -86,6 +86,7 @@ public class TherapistHomeWindow : CCCWindow
             banner.mainButton.onClick.AddListener(() => DisplayPatient(patient));
             banner.deleteButton.onClick.RemoveAllListeners();
             banner.deleteButton.onClick.AddListener(() => RemovePatient(patient));
+            banner.deleteButton.onClick.AddListener(() => patientBanners.Remove(banner));
             banner.deleteButton.onClick.AddListener(() => Destroy(banner.gameObject));
             patientBanners.Add(banner);
         }

@@ -142,9 +142,11 @@ public class JobTests : IDisposable
         Assert.False(LoginManager.TryGetLastUserdata(out _));
         CreateAccounts("anna");
         Run("login anna anna-pw");
+        Assert.NotEqual("anna-pw", LocalDatabaseManager.instance.GetUser("anna").Password);
         Assert.True(LoginManager.CheckPasswordLocally("anna-pw"));
         Assert.False(LoginManager.CheckPasswordLocally("new"));
         LoginManager.ChangePasswordLocally("anna", "new", true);
+        Assert.NotEqual("new", LocalDatabaseManager.instance.GetUser("anna").Password);
         Assert.True(LoginManager.CheckPasswordLocally("new"));
         LoginManager.TryGetLastUserdata(out var data);
         Assert.Equal("new", data.password);
@@ -159,7 +161,8 @@ public class JobTests : IDisposable
         database.InsertUser("ben", "3");
         Assert.Equal(SQLite3.Result.Constraint, database.UserDatabaseConnection.TryInsert(new User { Name = "BEN" }));
         var user = database.GetUser("anna");
-        Assert.Equal(("ANNA", "1"), (user.Name, user.Password));
+        Assert.Equal("ANNA", user.Name);
+        Assert.NotEqual("1", user.Password);
         user.Email = "anna@example.org";
         database.UpdateUser(user);
         Assert.Equal("anna@example.org", database.GetUser("ANNA").Email);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): only the members the scripts in src/ call, and what the example
-// needs to play Unity's part (AddComponent, SendMessage, Instantiate, a main-thread SynchronizationContext).
+// needs to play Unity's part (AddComponent, SendMessage, Instantiate, the end of a frame, a main-thread
+// SynchronizationContext).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -34,15 +35,26 @@ namespace UnityEngine
             return (T)clones[original];
         }
 
+        static readonly List<GameObject> destroying = new List<GameObject>();
+
         public static void Destroy(Object obj)
         {
             (obj as GameObject)?.SendMessage("OnDestroy");
+            if (obj is GameObject gameObject) destroying.Add(gameObject);
+        }
+
+        // Unity destroys at the end of the frame; from then on a destroyed object's components can no longer reach it.
+        public static void EndFrame()
+        {
+            foreach (var gameObject in destroying) gameObject.destroyed = true;
+            destroying.Clear();
         }
     }
 
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
+        internal bool destroyed;
         public bool activeSelf { get; private set; } = true;
 
         public void SetActive(bool value) => activeSelf = value;
@@ -72,7 +84,13 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
+        GameObject owner;
+
+        public GameObject gameObject
+        {
+            get => owner.destroyed ? throw new NullReferenceException("The object has been destroyed") : owner;
+            internal set => owner = value;
+        }
     }
 
     public class MonoBehaviour : Component { }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using SqliteForUnity3D;
 using UnityEngine;
 
@@ -27,19 +28,40 @@ namespace Melvidex.LocalDB {
             UserDatabaseConnection.Execute($"DELETE FROM TrainingsData WHERE UserID={currentUser.Id}");
             UserDatabaseConnection.Execute($"DELETE FROM RotationData WHERE UserID={currentUser.Id}");
             UserDatabaseConnection.Execute($"DELETE FROM ResettableRotationData WHERE UserID={currentUser.Id}");
+            UserDatabaseConnection.Execute("DELETE FROM ForceSaveData WHERE UserID=?", currentUser.Id);
         }
 
         public void InsertUser(String username, String password) {
             username = username.ToUpper();
+            password = HashPassword(password);
             UserDatabaseConnection.TryInsert(new User { Name = username, Password = password });
         }
 
         public void Login(String username, String password) {
             username = username.ToUpper();
+            password = HashPassword(password);
             UserDatabaseConnection.TryInsert(new User { Name = username, Password = password });
             currentUser = UserDatabaseConnection.Table<User>().Where(x => (x.Name == username)).First();
             currentUser.Password = password;
             UserDatabaseConnection.Update(currentUser);
+        }
+
+        // Passwords are kept as "salt:hash" (PBKDF2); a password stored before that is compared as it is and
+        // hashed at the user's next login.
+        public static String HashPassword(String password) {
+            return HashPassword(password, RandomNumberGenerator.GetBytes(16));
+        }
+        private static String HashPassword(String password, byte[] salt) {
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 600000, HashAlgorithmName.SHA256, 32);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash);
+        }
+        public static bool CheckPassword(User user, String password) {
+            String[] parts = user?.Password?.Split(':');
+            byte[] salt = new byte[16];
+            if (parts?.Length != 2 || !Convert.TryFromBase64String(parts[0], salt, out int length) || length != 16) {
+                return user?.Password == password;
+            }
+            return HashPassword(password, salt) == user.Password;
         }
 
         public User GetUser(string username) {

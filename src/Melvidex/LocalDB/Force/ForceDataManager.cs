@@ -38,8 +38,8 @@ namespace Melvidex.LocalDB.Force {
 		}
 
 		private void GloveDataCallback(Glove glove) {
+			var data = glove.data;
 			actions.Enqueue(() => {
-				var data = glove.data;
 				if (shouldSaveEver && ShouldSave) {
 					try {
 						if (Glove.AnyData != null) {

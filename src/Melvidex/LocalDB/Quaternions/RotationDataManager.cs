@@ -41,10 +41,11 @@ namespace Melvidex.LocalDB.Quaternions {
 			resetRotationID = id;
 		}
 		private void OnReset(Glove glove) {
+			var data = glove.data;
 			actions.Enqueue(() => {
 				if (ShouldSaveReset && shouldSaveEver) {
 					try {
-						var rotations = GetRotations(glove.data);
+						var rotations = GetRotations(data);
 						resetRotation = new RotationData(LocalDatabaseManager.instance.currentUser.Id, DateTime.Now, rotations);
 					} catch(Exception e) {
 						Debug.LogError(e);
@@ -54,10 +55,11 @@ namespace Melvidex.LocalDB.Quaternions {
 		}
 
 		private void GloveDataCallback(Glove data) {
+			var gloveData = data.data;
 			actions.Enqueue(() => {
 				if (ShouldSave && shouldSaveEver && Glove.AnyData != null) {
 					try {
-						var rotations = GetRotations(data.data);
+						var rotations = GetRotations(gloveData);
 
 						if (saveAtTheEnd) {
 							saveDataBuffer.Add(GetResettableRotationData(rotations));
