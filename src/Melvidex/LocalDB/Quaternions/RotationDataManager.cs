@@ -54,12 +54,12 @@ namespace Melvidex.LocalDB.Quaternions {
 			});
 		}
 
-		private void GloveDataCallback(Glove data) {
-			var gloveData = data.data;
+		private void GloveDataCallback(Glove glove) {
+			var data = glove.data;
 			actions.Enqueue(() => {
 				if (ShouldSave && shouldSaveEver && Glove.AnyData != null) {
 					try {
-						var rotations = GetRotations(gloveData);
+						var rotations = GetRotations(data);
 
 						if (saveAtTheEnd) {
 							saveDataBuffer.Add(GetResettableRotationData(rotations));
