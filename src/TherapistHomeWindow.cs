@@ -107,14 +107,14 @@ public class TherapistHomeWindow : CCCWindow
 
         try
         {
-            var split = text.Split(';');
-            foreach (var user in split)
+            var users = text.Split(';');
+            foreach (var user in users)
             {
                 try
                 {
-                    var split2 = user.Split(',');
-                    var username = split2[0];
-                    var password = split2[1];
+                    var credentials = user.Split(',');
+                    var username = credentials[0];
+                    var password = credentials[1];
                     await OnlineDatabaseManager.instance.CreateUser(username, password);
                 }
                 catch { }
