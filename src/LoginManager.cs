@@ -66,13 +66,13 @@ public static class LoginManager
             case ResponseType.NAK:
                 return false;
             case ResponseType.Offline:
-                var logged = TryLoginLocally(username, password);
-                if (logged) onSuccess(username, password);
-                return logged;
+                var loggedInOffline = TryLoginLocally(username, password);
+                if (loggedInOffline) onSuccess(username, password);
+                return loggedInOffline;
             case ResponseType.Error:
-                var logged2 = TryLoginLocally(username, password);
-                if (logged2) onSuccess(username, password);
-                return logged2;
+                var loggedInAfterError = TryLoginLocally(username, password);
+                if (loggedInAfterError) onSuccess(username, password);
+                return loggedInAfterError;
             default:
                 return false;
         }
