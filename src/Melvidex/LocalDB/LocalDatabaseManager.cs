@@ -82,8 +82,7 @@ namespace Melvidex.LocalDB {
 
         public List<User> GetUsers() {
             String query = "select * from User";
-            List<User> result = UserDatabaseConnection.Query<User>(query);
-            return result;
+            return UserDatabaseConnection.Query<User>(query);
         }
 
         #region Trainingsdata
@@ -99,8 +98,7 @@ namespace Melvidex.LocalDB {
         }
         public List<TrainingsData> GetTrainingsData() {
             String query = $"SELECT * from TrainingsData WHERE UserID={currentUser.Id}";
-            List<TrainingsData> result = UserDatabaseConnection.Query<TrainingsData>(query);
-            return result;
+            return UserDatabaseConnection.Query<TrainingsData>(query);
         }
         #endregion
         #region Rotationdata
@@ -116,8 +114,7 @@ namespace Melvidex.LocalDB {
         }
         public List<RotationData> GetRotationData() {
             String query = $"SELECT * from RotationData WHERE UserID={currentUser.Id}";
-            List<RotationData> result = UserDatabaseConnection.Query<RotationData>(query);
-            return result;
+            return UserDatabaseConnection.Query<RotationData>(query);
         }
         public void InsertResettableRotationData(ResettableRotationData rotationData) {
             UserDatabaseConnection.Insert(rotationData);
@@ -141,8 +138,7 @@ namespace Melvidex.LocalDB {
         }
         public List<ResettableRotationData> GetResettableRotationData() {
             String query = $"SELECT * from ResettableRotationData WHERE UserID={currentUser.Id}";
-            List<ResettableRotationData> result = UserDatabaseConnection.Query<ResettableRotationData>(query);
-            return result;
+            return UserDatabaseConnection.Query<ResettableRotationData>(query);
         }
         #endregion
         #region Force
@@ -163,8 +159,7 @@ namespace Melvidex.LocalDB {
         }
         public List<Force.ForceSaveData> GetForceData() {
             String query = $"SELECT * from ForceSaveData WHERE UserID={currentUser.Id}";
-            List<Force.ForceSaveData> result = UserDatabaseConnection.Query<Force.ForceSaveData>(query);
-            return result;
+            return UserDatabaseConnection.Query<Force.ForceSaveData>(query);
         }
         #endregion
 
