@@ -16,13 +16,13 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test plays the example's scene against a fresh server stand-in and a fresh data folder.
-public class JobTests : IDisposable
+public class AppTests : IDisposable
 {
     const string Admin = "admin superduperuserino secret";
     readonly Server server;
     readonly Scene scene;
 
-    public JobTests()
+    public AppTests()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
